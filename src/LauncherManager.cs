@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class LauncherManager : MonoBehaviour 
 {
-	LauncherManager instance;
+	static LauncherManager instance;
 	string uri;
 
 
@@ -65,8 +65,7 @@ public class LauncherManager : MonoBehaviour
 				PlayerPrefs.SetString("BrowserMode",  "Gallery");
 				Application.LoadLevel("CameraCardboard");
 			}
-
-			if(uri.StartsWith("http:"))
+			else if(uri.StartsWith("http:"))
 			{
 				PlayerPrefs.SetString("FileName", Path.GetFileName(uri));
 				PlayerPrefs.SetString("CurrentNetworkDir", uri.Substring(0, uri.LastIndexOf('/') + 1));

@@ -56,6 +56,7 @@ public class TestLoadSettings : MonoBehaviour {
 
     // Use this for initialization
     void Start () {
+        LoadSettings();
 
         // The callback is process-wide: it applies to every later HTTPS request through
         // ServicePointManager, not only the lookup below.
