@@ -237,7 +237,6 @@ public class UIBrowserHttp : MonoBehaviour {
 				{
 					using (HttpWebResponse response = (HttpWebResponse)request.GetResponse ()) 
 					{
-						response.Close ();
 						if (response.StatusCode == HttpStatusCode.OK) 
 						{
 							Debug.Log ("OK");
@@ -307,7 +306,6 @@ public class UIBrowserHttp : MonoBehaviour {
 				{
 					using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)wr.GetResponse()) 
 					{
-						response.Close ();
 						if (response.StatusCode == HttpStatusCode.OK) 
 						{
 							validUrl = true;
