@@ -153,9 +153,9 @@ public class ScreenTests
 		Run("load PerformanceMT", "wait 0.2");
 		var spheres = Player.Objects.Where(g => g.name == "Sphere").ToList();
 		Assert.Equal(150, spheres.Count);
-		Assert.Single(spheres.Select(s => s.transform.parent).Distinct());
-		Assert.All(spheres, s => Assert.Contains(s.GetComponent<DoSomethingHeavy2>().largestPrime, new[] { 2, 3, 5, 7, 997 }.Concat(
-			Enumerable.Range(11, 990).Where(n => Enumerable.Range(2, 30).All(d => d >= n || n % d != 0)))));
+		Assert.NotNull(Assert.Single(spheres.Select(s => s.transform.parent).Distinct()));
+		bool IsPrime(int n) => n > 1 && Enumerable.Range(2, n - 2).All(d => n % d != 0);
+		Assert.All(spheres, s => Assert.True(IsPrime(s.GetComponent<DoSomethingHeavy2>().largestPrime)));
 		Assert.Equal(-1, Application.targetFrameRate);
 		Assert.Equal(0, QualitySettings.vSyncCount);
 	}

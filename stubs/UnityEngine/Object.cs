@@ -76,8 +76,9 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName, object value)
 		{
-			if (!components.Aggregate(false, (found, c) => c.Call(methodName, value) || found))
-				Debug.Log("SendMessage " + methodName + " has no receiver!");
+			bool received = false;
+			foreach (var c in components.ToList()) received |= c.Call(methodName, value);
+			if (!received) Debug.Log("SendMessage " + methodName + " has no receiver!");
 		}
 
 		/// <summary>Awake for each component not yet awoken, once the object is active.</summary>
