@@ -141,7 +141,7 @@ public class TestLoadSettings : MonoBehaviour {
         }
         catch
         {
-            VideoSettings vs = new VideoSettings();
+            vs = new VideoSettings();
             vs.filename = "null";
             vs.fov = 80;
             vs.eyeDistance = 0;
@@ -159,6 +159,7 @@ public class TestLoadSettings : MonoBehaviour {
             VideoSettingsDB videoSettingsDB = new VideoSettingsDB();
             videoSettingsDB.videoSettingsDB = new List<VideoSettings>();
             videoSettingsDB.videoSettingsDB.Add(vs);
+            JSONdb = videoSettingsDB;
             string JSONstring = JsonUtility.ToJson(videoSettingsDB);
             File.WriteAllText(Application.persistentDataPath + "/settings.json", JSONstring);
         }

@@ -126,7 +126,7 @@ public class UIBrowserHttp : MonoBehaviour {
 				MyRemoteCertificateValidationCallback);
 			// Passing false skips signature decryption here; it is done below for the chosen entry
 			// only.
-			IEnumerable<VideoInfo> video2 = DownloadUrlResolver.GetDownloadUrls (urlInput.text, false);
+			IEnumerable<VideoInfo> video2 = DownloadUrlResolver.GetDownloadUrls (url, false);
 			videoInfos = video2.ToList ();
 
 			foreach (VideoInfo v in videoInfos) 
@@ -141,10 +141,14 @@ public class UIBrowserHttp : MonoBehaviour {
 			}
 
 			// Picks the highest resolution among entries with audio, e.g. a 1080 video-only entry
-			// and a 720 entry with audio give 720. First throws if no entry has audio.
+			// and a 720 entry with audio give 720; null if no entry has audio.
 			video = video2
 				.OrderByDescending(v => v.Resolution)
-				.First(info => info.AudioExtension != null);
+				.FirstOrDefault(info => info.AudioExtension != null);
+			if (video == null) 
+			{
+				continue;
+			}
 
 			Debug.Log (video.Resolution);
 			Debug.Log (video.AudioExtension);
@@ -156,6 +160,11 @@ public class UIBrowserHttp : MonoBehaviour {
 		}
 
 		yield return Ninja.JumpToUnity;
+		if (video == null) 
+		{
+			StartCoroutine (InvalidURL ());
+			yield break;
+		}
 		task.Cancel ();
 		PlayerPrefs.SetString ("SelectedFile", video.DownloadUrl);
 		PlayerPrefs.SetString ("FileName", video.Title);
@@ -189,7 +198,7 @@ public class UIBrowserHttp : MonoBehaviour {
 					chain.ChainPolicy.RevocationFlag = X509RevocationFlag.EntireChain;
 					chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
 					chain.ChainPolicy.UrlRetrievalTimeout = new TimeSpan (0, 1, 0);
-					chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllFlags;
+					chain.ChainPolicy.VerificationFlags = X509VerificationFlags.NoFlag;
 
 					bool chainIsValid = chain.Build ((X509Certificate2)certificate);
 					if (!chainIsValid) 

@@ -212,15 +212,17 @@ public class ScreenTests
 		Assert.Equal("https://sample.googlevideo.com/videoplayback?itag=22&sig=A1B2C3", PlayerPrefs.GetString("SelectedFile"));
 		Assert.Equal("Sample video", PlayerPrefs.GetString("FileName"));
 
-		foreach (var (link, error) in new[] { ("https://youtu.be/noaudio", "InvalidOperationException"), ("https://www.youtube.com/feed", "ArgumentException") })
-		{
-			Run("load BrowserHttp", "type urlInput " + link, "click ok");
-			Until(() => output.ToString().Contains(error));
-			Run("wait 0.1");
-			Assert.Contains(error, output.ToString());
-			Assert.Equal("BrowserHttp", Application.loadedLevelName);
-			Assert.NotNull(GameObject.Find("checkingUrl"));
-		}
+		Run("load BrowserHttp", "type urlInput https://youtu.be/noaudio", "click ok");
+		Until(() => GameObject.Find("invalidUrl") != null);
+		Assert.Null(GameObject.Find("checkingUrl"));
+		Assert.Equal("BrowserHttp", Application.loadedLevelName);
+
+		Run("load BrowserHttp", "type urlInput https://www.youtube.com/feed", "click ok");
+		Until(() => output.ToString().Contains("ArgumentException"));
+		Run("wait 0.1");
+		Assert.Contains("ArgumentException", output.ToString());
+		Assert.Equal("BrowserHttp", Application.loadedLevelName);
+		Assert.NotNull(GameObject.Find("checkingUrl"));
 	}
 
 	[Fact]
@@ -268,8 +270,10 @@ public class ScreenTests
 	}
 
 	[Fact]
-	public void CertificateCallbacksRefuseNameMismatchAndMissingCertificate()
+	public void CertificateCallbacksRefuseUntrustedMismatchedAndMissingCertificates()
 	{
+		var untrusted = new CertificateRequest("CN=127.0.0.1", System.Security.Cryptography.ECDsa.Create(), System.Security.Cryptography.HashAlgorithmName.SHA256)
+			.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
 		Run("load BrowserHttp");
 		var http = UnityEngine.Object.FindObjectOfType<UIBrowserHttp>();
 		Run("load TestLoadSettings");
@@ -279,6 +283,9 @@ public class ScreenTests
 			Assert.True(check(null, null, null, SslPolicyErrors.None));
 			Assert.False(check(null, null, null, SslPolicyErrors.RemoteCertificateNameMismatch));
 			Assert.False(check(null, null, null, SslPolicyErrors.RemoteCertificateNotAvailable));
+			var chain = new X509Chain();
+			Assert.False(chain.Build(untrusted));
+			Assert.False(check(null, untrusted, chain, SslPolicyErrors.RemoteCertificateChainErrors));
 		}
 	}
 
