@@ -81,28 +81,28 @@ public class UIBrowserMode : MonoBehaviour {
 		nextPlayingMode.onClick.AddListener(delegate{Click(nextPlayingMode);});	    
 		
 		//Gestion de settings
-		int vr = PlayerPrefs.GetInt("VRControl",(int)0);
+		int vr = PlayerPrefs.GetInt("VRControl",0);
 		if (vr==1) vrControl.isOn = true; else vrControl.isOn = false;
 		// Each listener is added only after isOn has been set from the stored value, so that first
 		// assignment does not run the handler and flip the saved setting.
 		vrControl.onValueChanged.AddListener(delegate {VRControl(true);});
 
 		//Video mode
-		vm = PlayerPrefs.GetInt("VideoMode",(int)1);
+		vm = PlayerPrefs.GetInt("VideoMode",1);
 		currentVideoMode = GameObject.Find("CurrentVideoMode");
 		currentVideoModeDescription = GameObject.Find("CurrentVideoModeDescription");
 		currentVideoMode.GetComponent<Text>().text = videoModes[vm];		
 		currentVideoModeDescription.GetComponent<Text>().text = videoModesDescription[vm];		
 
 		//Playing mode
-		pm = PlayerPrefs.GetInt("PlayingMode",(int)1);
+		pm = PlayerPrefs.GetInt("PlayingMode",1);
 		currentPlayingMode = GameObject.Find("CurrentPlayingMode");
 		currentPlayingModeDescription = GameObject.Find("CurrentPlayingModeDescription");
 		currentPlayingMode.GetComponent<Text>().text = playingModes[pm];
 		currentPlayingModeDescription.GetComponent<Text>().text = playingModesDescription[pm];
 		
 		//ImageSettings
-		int imageSettingsInt = PlayerPrefs.GetInt("ImageSettings",(int)1);
+		int imageSettingsInt = PlayerPrefs.GetInt("ImageSettings",1);
 		if (imageSettingsInt==1) 
 		{
 			imageSettings.isOn = true; 
@@ -118,7 +118,7 @@ public class UIBrowserMode : MonoBehaviour {
 			
 		imageSettings.onValueChanged.AddListener(delegate {ImageSettings(true);});
 
-		int lensDistortionInt = PlayerPrefs.GetInt("LensDistortion",(int)1);
+		int lensDistortionInt = PlayerPrefs.GetInt("LensDistortion",1);
 		if (lensDistortionInt==1) 
 		{
 			lensDistortion.isOn = true; 
@@ -131,12 +131,12 @@ public class UIBrowserMode : MonoBehaviour {
 		}			
 		lensDistortion.onValueChanged.AddListener(delegate {LensDistortion(true);});
 		
-		networkCaching.value = PlayerPrefs.GetFloat("NetworkCaching", (float)3);
+		networkCaching.value = PlayerPrefs.GetFloat("NetworkCaching", 3);
 		// Shown in seconds, so the default of 3 reads as 3s.
 		networkCachingText.text = networkCaching.value.ToString()+"s";
 		networkCaching.onValueChanged.AddListener(delegate {NetworkCaching(networkCaching.value);});
 
-		int hardwareAccelerationInt = PlayerPrefs.GetInt("HardwareAcceleration",(int)1);
+		int hardwareAccelerationInt = PlayerPrefs.GetInt("HardwareAcceleration",1);
 		if (hardwareAccelerationInt==1) 
 		{
 			hardwareAcceleration.isOn = true; 
@@ -156,35 +156,35 @@ public class UIBrowserMode : MonoBehaviour {
 		// Ignores its argument and the toggle's new state and flips the stored value instead, so
 		// the saved value and the toggle stay matched only because Start made them equal. Setting
 		// isOn to the value it already has does not raise onValueChanged again.
-		if (PlayerPrefs.GetInt("VRControl",(int)0)==0) {PlayerPrefs.SetInt("VRControl",(int)1); vrControl.isOn = true;} else {PlayerPrefs.SetInt("VRControl",(int)0); vrControl.isOn = false;}
+		if (PlayerPrefs.GetInt("VRControl",0)==0) {PlayerPrefs.SetInt("VRControl",1); vrControl.isOn = true;} else {PlayerPrefs.SetInt("VRControl",0); vrControl.isOn = false;}
 	}
 	void TrueColor(bool toogle){
-		if (PlayerPrefs.GetInt("TrueColor",(int)1)==0) {PlayerPrefs.SetInt("TrueColor",(int)1); trueColor.isOn = true;} else {PlayerPrefs.SetInt("TrueColor",(int)0); trueColor.isOn = false;}
+		if (PlayerPrefs.GetInt("TrueColor",1)==0) {PlayerPrefs.SetInt("TrueColor",1); trueColor.isOn = true;} else {PlayerPrefs.SetInt("TrueColor",0); trueColor.isOn = false;}
 	}
 	void ImageSettings(bool toogle){
-		if (PlayerPrefs.GetInt("ImageSettings",(int)1)==0) 
+		if (PlayerPrefs.GetInt("ImageSettings",1)==0) 
 		{
-			PlayerPrefs.SetInt("ImageSettings",(int)1); 
+			PlayerPrefs.SetInt("ImageSettings",1); 
 			imageSettings.isOn = true;
 			GameObject.Find("ImageSettingsDescription").GetComponent<Text>().text = "Disable to increase performance";
 		} 
 		else 
 		{
-			PlayerPrefs.SetInt("ImageSettings",(int)0); 
+			PlayerPrefs.SetInt("ImageSettings",0); 
 			imageSettings.isOn = false;
 			GameObject.Find("ImageSettingsDescription").GetComponent<Text>().text = "Brightness, Color and Contrast settings";
 		}
 	}
 	void LensDistortion(bool toogle){
-		if (PlayerPrefs.GetInt("LensDistortion",(int)1)==0) 
+		if (PlayerPrefs.GetInt("LensDistortion",1)==0) 
 		{
-			PlayerPrefs.SetInt("LensDistortion",(int)1); 
+			PlayerPrefs.SetInt("LensDistortion",1); 
 			lensDistortion.isOn = true;
 			GameObject.Find("LensDistortionDescription").GetComponent<Text>().text = "Disable to increase performance";
 		} 
 		else 
 		{
-			PlayerPrefs.SetInt("LensDistortion",(int)0); 
+			PlayerPrefs.SetInt("LensDistortion",0); 
 			lensDistortion.isOn = false;
 			GameObject.Find("LensDistortionDescription").GetComponent<Text>().text = "Real time lens correction";
 		}
@@ -194,15 +194,15 @@ public class UIBrowserMode : MonoBehaviour {
 		networkCachingText.text = networkCaching.value.ToString()+"s";
 	}
 	void HardwareAcceleration(bool toogle){
-		if (PlayerPrefs.GetInt("HardwareAcceleration",(int)1)==0) 
+		if (PlayerPrefs.GetInt("HardwareAcceleration",1)==0) 
 		{
-			PlayerPrefs.SetInt("HardwareAcceleration",(int)1); 
+			PlayerPrefs.SetInt("HardwareAcceleration",1); 
 			hardwareAcceleration.isOn = true;
 			GameObject.Find("HWDescription").GetComponent<Text>().text = "Disable if there is pixelation or artifacts";
 		} 
 		else 
 		{
-			PlayerPrefs.SetInt("HardwareAcceleration",(int)0); 
+			PlayerPrefs.SetInt("HardwareAcceleration",0); 
 			hardwareAcceleration.isOn = false;
 			GameObject.Find("HWDescription").GetComponent<Text>().text = "Enable to increase performance";
 		}
@@ -258,7 +258,7 @@ public class UIBrowserMode : MonoBehaviour {
 		}		
 		if (go == settings) {
             // Written before the scene change so the Settings scene can read it when it starts.
-            PlayerPrefs.SetInt("SettingsBack",(int)0);
+            PlayerPrefs.SetInt("SettingsBack",0);
 			Application.LoadLevel("Settings");
 		}		
 		if (go == youtube) {
