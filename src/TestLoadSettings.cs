@@ -73,11 +73,9 @@ public class TestLoadSettings : MonoBehaviour {
             Debug.Log("url " + v.DownloadUrl);
         }
 
-        VideoInfo video = null;
-
         // First throws InvalidOperationException when no 360p MP4 is listed, so Start stops before
         // any decryption.
-        video = videos.First(info =>
+        VideoInfo video = videos.First(info =>
             info.VideoType == VideoType.Mp4 && info.Resolution == 360);
 
         if (video.RequiresDecryption)

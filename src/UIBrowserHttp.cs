@@ -126,8 +126,8 @@ public class UIBrowserHttp : MonoBehaviour {
 				MyRemoteCertificateValidationCallback);
 			// Passing false skips signature decryption here; it is done below for the chosen entry
 			// only.
-			IEnumerable<VideoInfo> video2 = DownloadUrlResolver.GetDownloadUrls (url, false);
-			videoInfos = video2.ToList ();
+			IEnumerable<VideoInfo> videos = DownloadUrlResolver.GetDownloadUrls (url, false);
+			videoInfos = videos.ToList ();
 
 			foreach (VideoInfo v in videoInfos) 
 			{
@@ -142,7 +142,7 @@ public class UIBrowserHttp : MonoBehaviour {
 
 			// Picks the highest resolution among entries with audio, e.g. a 1080 video-only entry
 			// and a 720 entry with audio give 720; null if no entry has audio.
-			video = video2
+			video = videos
 				.OrderByDescending(v => v.Resolution)
 				.FirstOrDefault(info => info.AudioExtension != null);
 			if (video == null) 
