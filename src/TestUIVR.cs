@@ -4,9 +4,9 @@ using System;
 
 public class TestUIVR : MonoBehaviour
 {
-	public System.Collections.Generic.List<string> list;
-	public System.Collections.Generic.List<string> listFiltered;
-	public System.Collections.Generic.List<int> listIndexes;
+	public List<string> list;
+	public List<string> listFiltered;
+	public List<int> listIndexes;
 
 
 

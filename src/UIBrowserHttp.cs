@@ -122,7 +122,7 @@ public class UIBrowserHttp : MonoBehaviour {
 		{
 			// ServicePointManager is process-wide, so this callback then applies to every HTTPS
 			// request in the app.
-			ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(
+			ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(
 				MyRemoteCertificateValidationCallback);
 			// Passing false skips signature decryption here; it is done below for the chosen entry
 			// only.
@@ -313,7 +313,7 @@ public class UIBrowserHttp : MonoBehaviour {
 				bool validUrl;
 				try
 				{
-					using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)wr.GetResponse()) 
+					using (HttpWebResponse response = (HttpWebResponse)wr.GetResponse()) 
 					{
 						if (response.StatusCode == HttpStatusCode.OK) 
 						{
